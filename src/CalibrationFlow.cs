@@ -351,7 +351,7 @@ public class CalibrationFlow : IDisposable
             return result;
         }
 
-        var err = validationResult.FirstOrDefault(vr => vr != Interop.tobii_license_validation_result_t.TOBII_LICENSE_VALIDATION_RESULT_OK);
+        var err = validationResult.FirstOrDefault(vr => vr != tobii_license_validation_result_t.TOBII_LICENSE_VALIDATION_RESULT_OK);
         if (err != tobii_license_validation_result_t.TOBII_LICENSE_VALIDATION_RESULT_OK)
         {
             Debug.Log("Calibration is not available");

@@ -403,8 +403,8 @@ public class Main : MonoBehaviour
             }
 
             // The revert snapshot is taken from the slider values just set, so it holds the values
-            // read from the tracker when the screen opened.
-            _revertData.trackerPosition = new Vector3(sliderX.value / 100, sliderY.value / 100, sliderZ.value / 100);
+            // read from the tracker when the screen opened, in centimetres with the UI's sign.
+            _revertData.trackerPosition = new Vector3(sliderX.value, sliderY.value, sliderZ.value);
             _revertData.trackerRotation = new Vector3(sliderPitch.value, 0, 0);
             _revertData.displayDimensionsInCM = new Vector2(sliderDisplayWidth.value, sliderDisplayHeight.value);
             _revertData.displayID = streamEngineDevice.GetDisplayId();
@@ -444,7 +444,7 @@ public class Main : MonoBehaviour
         sliderX.value = currentUserData.trackerPosition.x;
         sliderY.value = currentUserData.trackerPosition.y;
         sliderZ.value = currentUserData.trackerPosition.z;
-        gimbalLocalPosition = new Vector3(currentUserData.trackerPosition.x, currentUserData.trackerPosition.y, currentUserData.trackerPosition.z);
+        gimbalLocalPosition = new Vector3(-currentUserData.trackerPosition.x, currentUserData.trackerPosition.y, currentUserData.trackerPosition.z) / 100;
 
         sliderPitch.value = currentUserData.trackerRotation.x;
         inputFieldPitch.text = "" + currentUserData.trackerRotation.x;
