@@ -356,7 +356,7 @@ public class CalibrationFlow : IDisposable
         {
             Debug.Log("Calibration is not available");
             Debug.LogError("SE license validation error=" + err);
-            return result;
+            return tobii_error_t.TOBII_ERROR_INSUFFICIENT_LICENSE;
         }
 
         return result;

@@ -30,6 +30,7 @@ public class MultipleDisplayHandler : MonoBehaviour
                 monitors[i].GetComponent<HandleDisplayID>().SetDisplayID(i < layout.Count ? layout[i].name : "");
             }
         }
+        AlignMultiMonitorsGroup();
     }
 
     /// <summary>

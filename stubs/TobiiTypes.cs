@@ -16,6 +16,7 @@ namespace Tobii.StreamEngine
         TOBII_ERROR_CALIBRATION_ALREADY_STARTED,
         TOBII_ERROR_CALIBRATION_NOT_STARTED,
         TOBII_ERROR_CALIBRATION_BUSY,
+        TOBII_ERROR_INSUFFICIENT_LICENSE,
     }
 
     public enum tobii_validity_t
