@@ -77,24 +77,13 @@ namespace UnityEngine
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
 
-        /// <summary>Critically damped spring toward target over about smoothTime seconds; never overshoots.</summary>
+        /// <summary>Critically damped spring toward target over about smoothTime seconds, per axis; never overshoots.</summary>
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
-            float dt = Time.deltaTime;
-            smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float k = omega * dt;
-            float exp = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-            Vector3 change = current - target;
-            Vector3 temp = (currentVelocity + omega * change) * dt;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            Vector3 output = target + (change + temp) * exp;
-            if (Dot(target - current, output - target) > 0)
-            {
-                output = target;
-                currentVelocity = zero;
-            }
-            return output;
+            return new Vector3(
+                Mathf.SmoothDamp(current.x, target.x, ref currentVelocity.x, smoothTime),
+                Mathf.SmoothDamp(current.y, target.y, ref currentVelocity.y, smoothTime),
+                Mathf.SmoothDamp(current.z, target.z, ref currentVelocity.z, smoothTime));
         }
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
