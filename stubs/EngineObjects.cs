@@ -263,7 +263,6 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
         public Transform root => parent == null ? this : parent.root;
-        public int childCount => children.Count;
 
         public Transform parent
         {
@@ -304,7 +303,6 @@ namespace UnityEngine
             foreach (Transform child in children) child.SetScene(s);
         }
 
-        public Transform GetChild(int index) => children[index];
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -330,12 +328,6 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; }
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-
-        public Vector2 anchoredPosition
-        {
-            get { return localPosition; }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -51,8 +51,6 @@ namespace UnityEngine
 
         public int renderingWidth { get; private set; }
         public int renderingHeight { get; private set; }
-        public int systemWidth => renderingWidth;
-        public int systemHeight => renderingHeight;
 
         /// <summary>One per display of the simulated machine, rebuilt when the machine changes.</summary>
         public static Display[] displays

@@ -46,7 +46,6 @@ namespace UnityEngine
             return GetKeyDown(key);
         }
 
-        public static bool GetMouseButton(int button) => buttons.Contains(button);
         public static bool GetMouseButtonDown(int button) => buttons.Contains(button);
 
         /// <summary>Stand-in only: the keys are held and down during the next frame only.</summary>
@@ -74,17 +73,10 @@ namespace UnityEngine
 
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Prefs.TryGetValue(key, out int v) ? v : defaultValue;
-        public static bool HasKey(string key) => Prefs.ContainsKey(key);
 
         public static void SetInt(string key, int value)
         {
             Prefs[key] = value;
-            Save();
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Prefs.Remove(key);
             Save();
         }
 

@@ -16,14 +16,11 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
-
-        public void RemoveAllListeners() => listeners.Clear();
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -34,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -95,18 +91,16 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged = new SliderEvent();
 
-        public float minValue { get { return min; } set { min = value; Set(current, true); } }
-        public float maxValue { get { return max; } set { max = value; Set(current, true); } }
-        public float value { get { return current; } set { Set(value, true); } }
+        public float minValue { get { return min; } set { min = value; Set(current); } }
+        public float maxValue { get { return max; } set { max = value; Set(current); } }
+        public float value { get { return current; } set { Set(value); } }
 
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        void Set(float input, bool notify)
+        void Set(float input)
         {
             input = Mathf.Clamp(input, min, max);
             if (input == current) return;
             current = input;
-            if (notify) onValueChanged.Invoke(current);
+            onValueChanged.Invoke(current);
         }
     }
 
@@ -114,12 +108,9 @@ namespace UnityEngine.UI
     {
         public class OnChangeEvent : UnityEvent<string> { }
 
-        public class SubmitEvent : UnityEvent<string> { }
-
         string current = "";
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
 
         /// <summary>Stand-in only: the setter lets the start mark the field as being typed in.</summary>
         public bool isFocused { get; set; }
