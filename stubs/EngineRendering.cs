@@ -177,7 +177,6 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static void Label(Rect position, string text) => EngineLoop.guiLabels.Add(text);
         public static void Label(Rect position, string text, GUIStyle style) => EngineLoop.guiLabels.Add(text);
     }
 
