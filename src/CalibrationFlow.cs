@@ -59,8 +59,8 @@ public class CalibrationFlow : IDisposable
     IntPtr device;
 
     Thread _thread;
-    bool _running;
-    CalibrationCommand _command;
+    volatile bool _running;
+    volatile CalibrationCommand _command;
     CalibrationCommandResult _commandResult;
 
     InitData _initData;
@@ -94,7 +94,7 @@ public class CalibrationFlow : IDisposable
 
     /// <summary>
     /// Opens its own API and device only to read the details, then closes both. Null means one of
-    /// the first four steps failed; close failures are only logged.
+    /// the first four steps failed, and what was opened is closed; close failures are only logged.
     /// </summary>
     public static string[] GetDeviceInfo()
     {
@@ -113,6 +113,7 @@ public class CalibrationFlow : IDisposable
         if (result != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError("enumerating eye tracking devices failed, error=" + result);
+            tobii_api_destroy(_api);
             return null;
         }
 
@@ -123,6 +124,7 @@ public class CalibrationFlow : IDisposable
         if (result != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError("connecting eye tracking device failed, error=" + result);
+            tobii_api_destroy(_api);
             return null;
         }
 
@@ -131,6 +133,8 @@ public class CalibrationFlow : IDisposable
         if (result != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError("unable to obtain eye tracking device information, error=" + result);
+            tobii_device_destroy(_device);
+            tobii_api_destroy(_api);
             return null;
         }
 
@@ -304,8 +308,11 @@ public class CalibrationFlow : IDisposable
                 throw new ArgumentOutOfRangeException();
         }
 
-        _commandResult = new CalibrationCommandResult(command, result);
-        _command = null;
+        lock (_lock)
+        {
+            _commandResult = new CalibrationCommandResult(command, result);
+            _command = null;
+        }
     }
 
     /// <summary>
@@ -339,15 +346,18 @@ public class CalibrationFlow : IDisposable
         if (result != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError("enumerating eye tracking devices failed, error=" + result);
+            tobii_api_destroy(api);
             return result;
         }
 
-        // Filled by the create call; any entry other than OK is logged below.
+        // Filled by the create call; any entry other than OK is logged below. With no device found,
+        // the URL passed is null and the create call fails.
         var validationResult = new List<tobii_license_validation_result_t>();
-        result = tobii_device_create_ex(api, urls.First(), Interop.tobii_field_of_use_t.TOBII_FIELD_OF_USE_INTERACTIVE, new[] { license }, validationResult, out device);
+        result = tobii_device_create_ex(api, urls.FirstOrDefault(), Interop.tobii_field_of_use_t.TOBII_FIELD_OF_USE_INTERACTIVE, new[] { license }, validationResult, out device);
         if (result != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.LogError("connecting eye tracking device failed, error=" + result);
+            tobii_api_destroy(api);
             return result;
         }
 
@@ -431,7 +441,7 @@ public class CalibrationFlow : IDisposable
     {
         if (!isCalibrating)
         {
-            return tobii_error_t.TOBII_ERROR_CALIBRATION_BUSY;
+            return tobii_error_t.TOBII_ERROR_CALIBRATION_NOT_STARTED;
         }
 
         tobii_error_t result;

@@ -204,7 +204,7 @@ public class Main : MonoBehaviour
             monitorTransform.localPosition = new Vector3(0, -monitorTransform.localScale.y / 2, monitorTransform.localScale.z / 2);
             monitorFrameTransform.localPosition = monitorTransform.localPosition;
 
-            HandleBleedinhgEdgeMaterials(monitorFrameTransform.localScale.x, monitorTransform.localScale.y);
+            HandleBleedinhgEdgeMaterials(monitorTransform.localScale.x, monitorTransform.localScale.y);
 
             multipleDisplayHandler.AlignMultiMonitorsGroup();
 

@@ -8,7 +8,10 @@ public class RemoveOutline : MonoBehaviour
     {
         //Fetch the Renderer from the GameObject
         m_Renderer = GetComponent<SkinnedMeshRenderer>();
-        m_Renderer.materials[2] = null;
-        m_Renderer.materials[1] = null;
+        // materials returns a copy, so the changed array is assigned back.
+        Material[] materials = m_Renderer.materials;
+        materials[2] = null;
+        materials[1] = null;
+        m_Renderer.materials = materials;
     }
 }

@@ -38,7 +38,8 @@ public abstract class Singleton<T> : MonoBehaviour where T : Component
     /// </summary>
     protected virtual void Awake()
     {
-        if (instance == null)
+        // Instance may already hold this object if another script read it before this Awake.
+        if (instance == null || instance == this)
         {
             instance = this as T;
             // DontDestroyOnLoad only applies in play mode, so it is skipped when Awake runs in the

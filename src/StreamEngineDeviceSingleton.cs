@@ -87,8 +87,11 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
             // is created, IsConnected is false, and no coroutine starts.
             if(!TryGetAvailableTrackers(_apiContext, out List<string> connectedDevices))
             {
+                DestroyApiContext(_apiContext);
                 return;
             }
+            // The discovery context is only needed for the list; each connection makes its own.
+            DestroyApiContext(_apiContext);
 
             // Aggregate throws on an empty sequence; the check above guarantees at least one URL.
             _availableTrackers = connectedDevices.Aggregate((current, next) => current + "\n" + next);
@@ -126,8 +129,8 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
         _userPresenceCallback = OnPresence;
         SubscribeToPresence(_streamEngineContext.DeviceContext, _userPresenceCallback);
 
-        // The gaze point stream is only subscribed for models whose name contains lowercase
-        // "aware" as an exact, case-sensitive match. Other models get no gaze points.
+        // The gaze point stream is skipped for models whose name contains lowercase "aware" as
+        // an exact, case-sensitive match. Other models get gaze points.
         if (!IsAwareDevice())
         {
             _gazePointCallback = OnGazePoint;
@@ -209,6 +212,8 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
 
     public void OnDisable()
     {
+        // OnEnable starts the callback coroutine again.
+        StopAllCoroutines();
         Cleanup();
     }
 
@@ -299,6 +304,8 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
         {
             DestroyApiContext(_streamEngineContext.ApiContext);
         }
+
+        _streamEngineContext = null;
     }
 
     private void OnPresence(tobii_user_presence_status_t status, long timestamp_us, IntPtr user_data)
@@ -362,6 +369,7 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
 
         if (!CreateDevice(url, apiContext, license, out var deviceContext))
         {
+            DestroyApiContext(apiContext);
             return false;
         }
 
@@ -653,6 +661,10 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
         var error = StreamEngine.tobii_error_t.TOBII_ERROR_NO_ERROR;
         StreamEngine.tobii_display_area_t displayArea;
         error = StreamEngine.Interop.tobii_get_display_area(Device, out displayArea);
+        if (error != StreamEngine.tobii_error_t.TOBII_ERROR_NO_ERROR)
+        {
+            UnityEngine.Debug.Log("Error: " + error.ToString() + " :Interop.tobii_get_display_area(this.Device, out displayArea) "); return -1.0f;
+        }
         StreamEngine.tobii_geometry_mounting_t geometry_mounting;
         error = StreamEngine.Interop.tobii_get_geometry_mounting(Device, out geometry_mounting);
         if (error != StreamEngine.tobii_error_t.TOBII_ERROR_NO_ERROR)
@@ -696,7 +708,7 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
             setDisplaySettingTask.IsCompleted)
         {
             Debug.Log($"Starting ApplyDisplaySettings thread");
-            setDisplaySettingTask = Task.Run(() =>  {return SetTrackerDisplaySettings(topleftInMeters, toprightInMeters, bottomleftInMeters);});
+            setDisplaySettingTask = Task.Run(() =>  {return success.Value = SetTrackerDisplaySettings(topleftInMeters, toprightInMeters, bottomleftInMeters).Result;});
         }
     }
 
@@ -716,7 +728,7 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
 
         tobii_display_area_t displayArea;
         // The three corners written below replace those of the computed area.
-        status = StreamEngine.Interop.tobii_calculate_display_area_basic(_apiContext, GetDisplayAreaInMeters().x / 1000f, GetDisplayAreaInMeters().y / 1000f, 0f, ref geometryMounting, out displayArea);
+        status = StreamEngine.Interop.tobii_calculate_display_area_basic(_streamEngineContext.ApiContext, GetDisplayAreaInMeters().x / 1000f, GetDisplayAreaInMeters().y / 1000f, 0f, ref geometryMounting, out displayArea);
         if(status != tobii_error_t.TOBII_ERROR_NO_ERROR)
         {
             Debug.Log($"Error tobii_calculate_display_area_basic: {status}");

@@ -102,12 +102,14 @@ public class CalibrationTests
 
     /// <summary>
     /// Keys A, space, B, C. Without a licence file CalibrationFlow cannot be made; with one the
-    /// licence is refused, so nothing starts and each later step reports it.
+    /// licence is refused, so nothing starts and each later step reports it. With the only tracker
+    /// unplugged, the start fails to connect and the later steps still answer.
     /// </summary>
     [Theory]
-    [InlineData(false, new string[0])]
-    [InlineData(true, new[] { "TOBII_ERROR_INSUFFICIENT_LICENSE", "TOBII_ERROR_CALIBRATION_NOT_STARTED", "TOBII_ERROR_CALIBRATION_BUSY", "TOBII_ERROR_CALIBRATION_BUSY" })]
-    public void CalibrationKeysStopAtTheLicence(bool licenceFile, string[] errors)
+    [InlineData(false, false, new string[0])]
+    [InlineData(true, false, new[] { "TOBII_ERROR_INSUFFICIENT_LICENSE", "TOBII_ERROR_CALIBRATION_NOT_STARTED", "TOBII_ERROR_CALIBRATION_NOT_STARTED", "TOBII_ERROR_CALIBRATION_BUSY" })]
+    [InlineData(true, true, new[] { "TOBII_ERROR_INVALID_PARAMETER", "TOBII_ERROR_CALIBRATION_NOT_STARTED", "TOBII_ERROR_CALIBRATION_NOT_STARTED", "TOBII_ERROR_CALIBRATION_BUSY" })]
+    public void CalibrationKeysStopAtTheLicence(bool licenceFile, bool unplugged, string[] errors)
     {
         string data = Harness.NewFolder();
         if (licenceFile)
@@ -115,8 +117,8 @@ public class CalibrationTests
             Directory.CreateDirectory(Path.Combine(data, "Resources"));
             File.WriteAllText(Path.Combine(data, "Resources", "se_license_key.txt"), "not a key");
         }
-        Harness.Start(null, data);
-        Harness.Run("click Calibrate", "frames 5");
+        Harness.Start(h => h.trackers.RemoveAt(1), data);
+        Harness.Run("click Calibrate", "frames 5", unplugged ? "unplug" : "frames 1");
         string[] keys = { "a", "space", "b", "c" };
         for (int i = 0; i < keys.Length; i++)
         {
@@ -126,7 +128,7 @@ public class CalibrationTests
 
         Assert.Equal(errors, CalibrationErrors());
         Assert.Equal(!licenceFile, EngineLoop.LogLines.Any(l => l.Contains("NullReferenceException") && l.Contains("RealCalibration.Start")));
-        Assert.Equal(licenceFile, EngineLoop.LogLines.Any(l => l.StartsWith("Error: SE license validation error=")));
+        Assert.Equal(licenceFile && !unplugged, EngineLoop.LogLines.Any(l => l.StartsWith("Error: SE license validation error=")));
         Assert.Empty(Harness.Tracker.calibration);
     }
 

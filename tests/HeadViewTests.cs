@@ -28,6 +28,11 @@ public class HeadViewTests
         Assert.True(Quaternion.Euler(-0.45f * Mathf.Rad2Deg / 1.5f, 0, -0.3f * Mathf.Rad2Deg / 1.5f) == Harness.Object("HeadBone").transform.localRotation);
         Assert.True(Quaternion.Euler(-0.45f * Mathf.Rad2Deg / 2.5f, 0, -0.3f * Mathf.Rad2Deg / 2.5f) == Harness.Object("NeckBone").transform.localRotation);
         Assert.Equal(90f, Euler("rotaryCameraOrigin").y, 1);
+        // The avatar's outline materials are removed.
+        Material[] materials = Harness.Object("AvatarMesh").GetComponent<SkinnedMeshRenderer>().materials;
+        Assert.NotNull(materials[0]);
+        Assert.Null(materials[1]);
+        Assert.Null(materials[2]);
     }
 
     [Theory]

@@ -1,10 +1,22 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Stubs;
+using Tobii;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+
+/// <summary>A script that reads the device in its Awake, before the device's own Awake.</summary>
+public class ReadsTheDeviceInAwake : MonoBehaviour
+{
+    void Awake()
+    {
+        Assert.NotNull(Singleton<StreamEngineDeviceSingleton>.Instance);
+    }
+}
 
 /// <summary>Job 1 (start) and job 2 (licence).</summary>
 public class StartTests
@@ -61,5 +73,47 @@ public class StartTests
         Assert.True(Harness.Device.IsConnected);
         Assert.Equal(new[] { "DisplaySetupTool", "Main" }, EngineLoop.LoadedScenes);
         Assert.True(Scenes.Manager.invalidlicenseCanvas.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ADeviceReadBeforeItsOwnAwakeIsKept()
+    {
+        EngineLoop.Reset();
+        Hardware.Current = Hardware.Load(Path.Combine(Harness.Repo, "stubs", "hardware.json"));
+        EngineLoop.RegisterScene("Probe", () =>
+        {
+            new GameObject("reader").AddComponent<ReadsTheDeviceInAwake>();
+            new GameObject("device").AddComponent<StreamEngineDeviceSingleton>();
+        });
+        SceneManager.LoadScene("Probe");
+        EngineLoop.Frames(2);
+
+        Assert.NotNull(Harness.Object("device"));
+        Assert.Same(Harness.Object("device").GetComponent<StreamEngineDeviceSingleton>(), Harness.Device);
+        Assert.True(Harness.Device.IsConnected);
+    }
+
+    [Fact]
+    public void DisablingTheDeviceDisconnects_EnabledAgainItWritesTheAreaAndReportsIt()
+    {
+        Harness.Start();
+        StreamEngineDeviceSingleton device = Harness.Device;
+        device.enabled = false;
+        EngineLoop.Frames(2);
+
+        Assert.False(device.IsConnected);
+
+        device.enabled = true;
+        var written = new ReferenceBool(false);
+        device.ApplyDisplaySettings(written, new Vector3(0.2f, 0.3f, 0), new Vector3(-0.2f, 0.3f, 0), new Vector3(0.2f, 0.05f, -0.05f));
+        var clock = Stopwatch.StartNew();
+        while (!written.Value && clock.ElapsedMilliseconds < 3000)
+        {
+            EngineLoop.Frame();
+        }
+
+        Assert.True(written.Value);
+        Assert.Equal(-200f, Harness.Tracker.displayArea.topLeft[0], 0.01f);
+        Assert.DoesNotContain(EngineLoop.LogLines, l => l.StartsWith("Exception"));
     }
 }
