@@ -17,7 +17,7 @@ public class CalibrationTests
     static Vector3 OnScreen => Camera.main.WorldToScreenPoint(Stimulus.position);
 
     /// <summary>Runs frames until done holds (the calibration work runs on other threads), 3 s at most.</summary>
-    static void FramesUntil(Func<bool> done)
+    internal static void FramesUntil(Func<bool> done)
     {
         var clock = Stopwatch.StartNew();
         while (!done() && clock.ElapsedMilliseconds < 3000)

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -106,11 +105,7 @@ public class StartTests
         device.enabled = true;
         var written = new ReferenceBool(false);
         device.ApplyDisplaySettings(written, new Vector3(0.2f, 0.3f, 0), new Vector3(-0.2f, 0.3f, 0), new Vector3(0.2f, 0.05f, -0.05f));
-        var clock = Stopwatch.StartNew();
-        while (!written.Value && clock.ElapsedMilliseconds < 3000)
-        {
-            EngineLoop.Frame();
-        }
+        CalibrationTests.FramesUntil(() => written.Value);
 
         Assert.True(written.Value);
         Assert.Equal(-200f, Harness.Tracker.displayArea.topLeft[0], 0.01f);
