@@ -37,6 +37,9 @@ public static class Commands
         var output = new StringWriter();
         TextWriter console = Console.Out;
         Console.SetOut(output);
+        // SetOut wraps the writer in a synchronized one, which a Debug.Log on a worker thread also
+        // writes through, so the text is read under its lock.
+        TextWriter synchronizedOutput = Console.Out;
         try
         {
             string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -54,7 +57,10 @@ public static class Commands
         {
             Console.SetOut(console);
         }
-        return output.ToString();
+        lock (synchronizedOutput)
+        {
+            return output.ToString();
+        }
     }
 
     static void Execute(string[] w, string line)

@@ -99,7 +99,8 @@ public class DisplayTests
 
         Harness.Run("key ctrl+w");
         Assert.Contains("top_left_mm_xyz", File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "displayArea.json")));
-        Harness.Run("slider sliderX 10", "frames 120");
+        Harness.Run("slider sliderX 10");
+        Harness.FramesWithWrites(120);
         Main first = Scenes.Setup;
 
         Harness.Run("key ctrl+r", "frames 60");

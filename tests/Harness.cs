@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading.Tasks;
 using Stubs;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -60,6 +61,21 @@ public static class Harness
             output.Append(Commands.Run(line));
         }
         return output.ToString();
+    }
+
+    /// <summary>
+    /// Runs frames one at a time and lets each display-area write end before the next frame, as it
+    /// does within an engine frame. This loop runs frames faster than a write, and a write asked for
+    /// while one runs is dropped.
+    /// </summary>
+    public static void FramesWithWrites(int count)
+    {
+        FieldInfo write = typeof(StreamEngineDeviceSingleton).GetField("setDisplaySettingTask", BindingFlags.NonPublic | BindingFlags.Instance);
+        for (int i = 0; i < count; i++)
+        {
+            Run("frames 1");
+            (write.GetValue(Device) as Task)?.Wait();
+        }
     }
 
     public static TrackerSpec Tracker => Hardware.Current.trackers[0];

@@ -57,7 +57,8 @@ public class SetupTests
         Harness.Start();
         float[] before = Area();
 
-        Harness.Run("slider sliderX 10", "frames 120");
+        Harness.Run("slider sliderX 10");
+        Harness.FramesWithWrites(120);
 
         Assert.Equal("10", Harness.Field("inputFieldX"));
         Assert.Equal(-0.1f, Scenes.Setup.gimbal.localPosition.x, 0.0001f);
@@ -97,7 +98,8 @@ public class SetupTests
     {
         Harness.Start();
 
-        Harness.Run("type " + field + " " + text, "frames 240");
+        Harness.Run("type " + field + " " + text);
+        Harness.FramesWithWrites(240);
 
         var area = Harness.Tracker.displayArea;
         Vector3 topLeft = new Vector3(area.topLeft[0], area.topLeft[1], area.topLeft[2]);
@@ -118,8 +120,10 @@ public class SetupTests
         float[] shown = Shown();
         float[] area = Area();
 
-        Harness.Run("type inputFieldX 20", "type inputFieldY 7", "type inputFieldZ 3", "type inputFieldPitch 10", "type inputFieldDisplayHeight 40", "frames 120");
-        Harness.Run("click Revert", "frames 240");
+        Harness.Run("type inputFieldX 20", "type inputFieldY 7", "type inputFieldZ 3", "type inputFieldPitch 10", "type inputFieldDisplayHeight 40");
+        Harness.FramesWithWrites(120);
+        Harness.Run("click Revert");
+        Harness.FramesWithWrites(240);
 
         AssertClose(shown, Shown(), 0.011f);
         AssertClose(area, Area(), 0.1f);
@@ -135,7 +139,8 @@ public class SetupTests
     public void CommitPlacesTheDataPointsAtTheStoredArea()
     {
         Harness.Start();
-        Harness.Run("slider sliderY 20", "frames 120");
+        Harness.Run("slider sliderY 20");
+        Harness.FramesWithWrites(120);
 
         string output = Harness.Run("click Commit");
 
