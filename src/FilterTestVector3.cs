@@ -12,7 +12,7 @@ public static class ExtensionMethods
 }
 
 /// <summary>
-/// Smooths noisyTransform's local position per axis with TwoEuroFilter. Values are computed in
+/// Smooths noisyTransform's local position per axis with OneEuroFilter. Values are computed in
 /// Update and written to filteredTransform in LateUpdate, after every Update has run.
 /// </summary>
 public class FilterTestVector3 : MonoBehaviour
@@ -40,9 +40,9 @@ public class FilterTestVector3 : MonoBehaviour
     public double filterMinCutoffZ = 0.001f;
     public double filterBetaZ = 0.007f;
 
-    private TwoEuroFilter positionFilterX;
-    private TwoEuroFilter positionFilterY;
-    private TwoEuroFilter positionFilterZ;
+    private OneEuroFilter positionFilterX;
+    private OneEuroFilter positionFilterY;
+    private OneEuroFilter positionFilterZ;
 
     private float x;
     private float y;
@@ -51,9 +51,9 @@ public class FilterTestVector3 : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        positionFilterX = new TwoEuroFilter(filterMinCutoffX, filterBetaX);        
-        positionFilterY = new TwoEuroFilter(filterMinCutoffX, filterBetaY);  
-        positionFilterZ = new TwoEuroFilter(filterMinCutoffX, filterBetaZ);
+        positionFilterX = new OneEuroFilter(filterMinCutoffX, filterBetaX);        
+        positionFilterY = new OneEuroFilter(filterMinCutoffX, filterBetaY);  
+        positionFilterZ = new OneEuroFilter(filterMinCutoffX, filterBetaZ);
     }
 
     // Update is called once per frame

@@ -51,7 +51,7 @@ public class HeadViewTests
     [Fact]
     public void Filter_FirstValuePassesThrough_AndStillSignalStays()
     {
-        var filter = new TwoEuroFilter(1, 0.5);
+        var filter = new OneEuroFilter(1, 0.5);
 
         Assert.Equal(3.0, filter.Filter(3, 1 / 60.0));
         for (int i = 0; i < 30; i++)
@@ -66,7 +66,7 @@ public class HeadViewTests
         // The time a ramp lags behind: lag / speed, after 2 s of samples at 60 Hz.
         double LagSeconds(double speed)
         {
-            var filter = new TwoEuroFilter(1, 0.5);
+            var filter = new OneEuroFilter(1, 0.5);
             double t = 0, output = 0;
             for (int i = 0; i <= 120; i++, t += 1 / 60.0)
             {

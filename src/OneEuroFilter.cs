@@ -5,7 +5,7 @@ using System;
 /// still signal is smoothed with the cutoff MinCutoff, and the cutoff rises with Beta times the
 /// filtered speed, so a fast-moving signal is followed closely.
 /// </summary>
-public class TwoEuroFilter
+public class OneEuroFilter
 {
     public double MinCutoff;
     public double Beta;
@@ -18,7 +18,7 @@ public class TwoEuroFilter
     private double lastValue;
     private double lastSpeed;
 
-    public TwoEuroFilter(double minCutoff, double beta)
+    public OneEuroFilter(double minCutoff, double beta)
     {
         MinCutoff = minCutoff;
         Beta = beta;
