@@ -82,13 +82,13 @@ public class Main : MonoBehaviour
     public Slider sliderDisplayHeight;
     public InputField inputFieldDisplayHeight;
 
-    private MyData _revertData;
+    private UserData _revertData;
 
     private bool isNexus;
     private bool isTracker6;
 
     [Serializable]
-    private struct MyData
+    private struct UserData
     {
         public Vector3 trackerPosition;
         public Vector3 trackerRotation;
@@ -169,8 +169,7 @@ public class Main : MonoBehaviour
 
     public void SavePrefs()
     {
-        int UseM = useMetric ? 1 : 0;
-        PlayerPrefs.SetInt("UseMetric", UseM);
+        PlayerPrefs.SetInt("UseMetric", useMetric ? 1 : 0);
         PlayerPrefs.Save();
     }
 
@@ -204,7 +203,7 @@ public class Main : MonoBehaviour
             monitorTransform.localPosition = new Vector3(0, -monitorTransform.localScale.y / 2, monitorTransform.localScale.z / 2);
             monitorFrameTransform.localPosition = monitorTransform.localPosition;
 
-            HandleBleedinhgEdgeMaterials(monitorTransform.localScale.x, monitorTransform.localScale.y);
+            HandleBleedingEdgeMaterials(monitorTransform.localScale.x, monitorTransform.localScale.y);
 
             multipleDisplayHandler.AlignMultiMonitorsGroup();
 
@@ -301,10 +300,10 @@ public class Main : MonoBehaviour
 
         displayOrigin.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
 
-        HandleBleedinhgEdgeMaterials(width, height);
+        HandleBleedingEdgeMaterials(width, height);
     }
 
-    private void HandleBleedinhgEdgeMaterials(float width, float height)
+    private void HandleBleedingEdgeMaterials(float width, float height)
     {
         // Texture scale and offset on materials 2 and 3 follow the aspect ratio, and the offsets
         // keep each texture centred. For example, 0.60 x 0.34 m gives r ≈ 1.76; with factor 1.2,
@@ -350,7 +349,7 @@ public class Main : MonoBehaviour
 
         if (dataType == DataType.FromEyeTracker)
         {
-            _revertData = new MyData();
+            _revertData = new UserData();
 
             positionCMinches.text = "Position (" + (useMetric ? "cm" : "in") + ")";
             displaySizeCMinches.text = "Display Size (" + (useMetric ? "cm" : "in") + ")";
@@ -421,13 +420,13 @@ public class Main : MonoBehaviour
             return;
         }
 
-        MyData currentUserData = new MyData();
+        UserData currentUserData = new UserData();
 
         if (dataType == DataType.Defaults)
         {
             currentUserData.trackerPosition = new Vector3(0, 0, 0);
             currentUserData.trackerRotation = new Vector3(0, 0, 0);
-            currentUserData.displayDimensionsInCM = multipleDisplayHandler.GetComponent<MultipleDisplayHandler>().GetMainDisplayDimension() * 100;
+            currentUserData.displayDimensionsInCM = multipleDisplayHandler.GetMainDisplayDimension() * 100;
             currentUserData.displayNo = 0;
             currentUserData.displayID = multipleDisplayHandler.GetMainDisplayID();
             currentUserData.enabledEyes = tobii_enabled_eye_t.TOBII_ENABLED_EYE_BOTH;
@@ -553,12 +552,12 @@ public class Main : MonoBehaviour
         {
             return;
         }
-        float intVal = Mathf.Clamp(parsedVal, -45f, 45f);
+        float clampedVal = Mathf.Clamp(parsedVal, -45f, 45f);
 
         if (inputFieldPitch.isFocused)
         {
-            sliderPitch.value = intVal;
-            gimbalPitch = intVal;
+            sliderPitch.value = clampedVal;
+            gimbalPitch = clampedVal;
         }
     }
 
@@ -729,7 +728,7 @@ public class Main : MonoBehaviour
         // is pushed back to the camera. Otherwise the camera's own roll is read, and if that fails
         // it is treated as unflipped.
         int roll;
-        string storedFlip = StreamEngineDeviceSingleton.GetDisplayIdValue(streamEngineDevice.GetDisplayId(), "flip");
+        string storedFlip = StreamEngineDeviceSingleton.GetDisplayIdValue(streamEngineDevice.GetDisplayId(), StreamEngineDeviceSingleton.DisplayIdFlipKey);
         if (int.TryParse(storedFlip, out roll))
         {
             HT1CameraFlip.SetRoll(roll);   /* reapply the stored state */
@@ -790,7 +789,7 @@ public class Main : MonoBehaviour
 
         /* Store the state on the active display id. */
         string newId = StreamEngineDeviceSingleton.SetDisplayIdValue(
-            streamEngineDevice.GetDisplayId(), "flip", roll.ToString());
+            streamEngineDevice.GetDisplayId(), StreamEngineDeviceSingleton.DisplayIdFlipKey, roll.ToString());
         streamEngineDevice.SetDisplayIdRaw(newId);
     }
 
@@ -901,7 +900,7 @@ public class Main : MonoBehaviour
             return convertedVal;
         }
         float multiplier = Mathf.Pow(10, round);
-        convertedVal = Mathf.Round(convertedVal * multiplier) * 1 / multiplier;
+        convertedVal = Mathf.Round(convertedVal * multiplier) / multiplier;
 
         return convertedVal;
     }
