@@ -67,9 +67,9 @@ public class AddCornerTransformsFromMesh : MonoBehaviour
         {
             AddMesh(meshRenderer);
         }
-        foreach (var meshRenderer in skinnedMeshRenderers)
+        foreach (var skinnedMeshRenderer in skinnedMeshRenderers)
         {
-            AddSkinnedMesh(meshRenderer);
+            AddSkinnedMesh(skinnedMeshRenderer);
         }
     }
 
@@ -110,9 +110,9 @@ public class AddCornerTransformsFromMesh : MonoBehaviour
     /// Only valid after Start has found the target group and created the lists. Each corner joins
     /// with weight 1 and radius 0, so only the box corners count toward framing.
     /// </summary>
-    public void AddMesh(MeshRenderer smr)
+    public void AddMesh(MeshRenderer meshRenderer)
     {
-        var meshRendererWithCorners = new MeshRendererWithCorners(smr);
+        var meshRendererWithCorners = new MeshRendererWithCorners(meshRenderer);
         meshRenderersWithCorners.Add(meshRendererWithCorners);
         foreach (var corner in meshRendererWithCorners.corners)
         {

@@ -28,8 +28,8 @@ public class App : MonoBehaviour
             }
             if (Input.GetKeyDown(KeyCode.R))
             {
-                var x = streamEngineDevice.ReadTobiiDisplayAreaFromJson();
-                streamEngineDevice.SetTobiiDisplayArea(x);
+                var displayArea = streamEngineDevice.ReadTobiiDisplayAreaFromJson();
+                streamEngineDevice.SetTobiiDisplayArea(displayArea);
 
                 SceneManager.UnloadScene("Main");
                 SceneManager.LoadScene("Main", LoadSceneMode.Additive);

@@ -52,7 +52,7 @@ public class AppManager : MonoBehaviour
 
     private void HandleGazeOrigin()
     {
-        Tobii_GazeOrigin gazeOrigin = streamEngineDevice.GetComponent<StreamEngineDeviceSingleton>().GazeOrigin;
+        Tobii_GazeOrigin gazeOrigin = streamEngineDevice.GazeOrigin;
 
         if (!IsUserPresent())
             return;
@@ -74,14 +74,14 @@ public class AppManager : MonoBehaviour
 
     private bool IsUserPresent()
     {
-        return streamEngineDevice.GetComponent<StreamEngineDeviceSingleton>().UserStatus == Tobii.StreamEngine.tobii_user_presence_status_t.TOBII_USER_PRESENCE_STATUS_PRESENT;
+        return streamEngineDevice.UserStatus == Tobii.StreamEngine.tobii_user_presence_status_t.TOBII_USER_PRESENCE_STATUS_PRESENT;
 
     }
 
     private void HandleHeadPose()
     {
 
-        Tobii_HeadPose headPose = streamEngineDevice.GetComponent<StreamEngineDeviceSingleton>().HeadPose;
+        Tobii_HeadPose headPose = streamEngineDevice.HeadPose;
 
         if (!IsUserPresent())
             return;
@@ -93,8 +93,8 @@ public class AppManager : MonoBehaviour
 
         Vector3 rotation = headPose.Rotation;
         // Radians to degrees; X is negated along with the Z position flip.
-        Quaternion eulerAngles = Quaternion.Euler(new Vector3(-rotation.x * Mathf.Rad2Deg, rotation.y * Mathf.Rad2Deg, rotation.z * Mathf.Rad2Deg));
-        unfilteredHead.rotation = eulerAngles;
+        Quaternion headRotation = Quaternion.Euler(new Vector3(-rotation.x * Mathf.Rad2Deg, rotation.y * Mathf.Rad2Deg, rotation.z * Mathf.Rad2Deg));
+        unfilteredHead.rotation = headRotation;
 
         Vector3 headPoseV3 = new Vector3(headPose.Position.x/1000, headPose.Position.y/1000, -headPose.Position.z/1000);
 
@@ -105,7 +105,7 @@ public class AppManager : MonoBehaviour
     private void Handle3DRenderingEyePos()
     {
 
-        Tobii_UserPositionGuide userPositionGuide = streamEngineDevice.GetComponent<StreamEngineDeviceSingleton>().UserPositionGuide;
+        Tobii_UserPositionGuide userPositionGuide = streamEngineDevice.UserPositionGuide;
 
         Vector3 leftPos = new Vector3(userPositionGuide.LeftPosition.x / 1000, userPositionGuide.LeftPosition.y / 1000, -userPositionGuide.LeftPosition.z / 1000);
         Vector3 rightPos = new Vector3(userPositionGuide.RightPosition.x / 1000, userPositionGuide.RightPosition.y / 1000, -userPositionGuide.RightPosition.z / 1000);

@@ -13,19 +13,19 @@ public class ScaleToCM : MonoBehaviour
     {
 
         streamEngineDevice = Singleton<StreamEngineDeviceSingleton>.Instance;
-        float heightInMeters = streamEngineDevice.GetDisplayAreaInMeters().x;
+        float widthInMeters = streamEngineDevice.GetDisplayAreaInMeters().x;
 
         // Below 10 cm, the tracker's value is not used and the width is estimated from pixels and
         // DPI. Example: 1920 px at 96 dpi is 96/2.54 ≈ 37.8 px/cm, giving 50.8 cm, or 0.508 m.
-        if (heightInMeters < 0.1f)
+        if (widthInMeters < 0.1f)
         {
-            heightInMeters = (Display.displays[Camera.main.targetDisplay].renderingWidth / (Screen.dpi /2.54f)) / 100;
+            widthInMeters = (Display.displays[Camera.main.targetDisplay].renderingWidth / (Screen.dpi /2.54f)) / 100;
         }
 
-        float heightInCentimeters = (heightInMeters * 100);
+        float widthInCentimeters = (widthInMeters * 100);
 
         // Pixels per centimetre across the target display.
-        scalefactor = Display.displays[Camera.main.targetDisplay].renderingWidth / heightInCentimeters;
+        scalefactor = Display.displays[Camera.main.targetDisplay].renderingWidth / widthInCentimeters;
 
     }
 

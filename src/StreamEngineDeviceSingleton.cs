@@ -674,11 +674,11 @@ public class StreamEngineDeviceSingleton : Singleton<StreamEngineDeviceSingleton
         else
         {
             float vertical_distance = displayArea.top_left_mm_xyz.y - displayArea.bottom_left_mm_xyz.y;
-            // Screen tilt is taken from the depth change over the height change of the left edge;
-            // 57.29578 is degrees per radian. The mount angle is then subtracted. Example: dz -50
+            // Screen tilt is taken from the depth change over the height change of the left edge,
+            // in degrees. The mount angle is then subtracted. Example: dz -50
             // and dy 290 give about -9.8°, and minus a 20° mount that is about -29.8°. A zero
             // height yields ±90° or NaN.
-            return Mathf.Atan((displayArea.top_left_mm_xyz.z - displayArea.bottom_left_mm_xyz.z) / vertical_distance) * 57.29578f - geometry_mounting.angle_deg;
+            return Mathf.Atan((displayArea.top_left_mm_xyz.z - displayArea.bottom_left_mm_xyz.z) / vertical_distance) * Mathf.Rad2Deg - geometry_mounting.angle_deg;
         }
     }
 
