@@ -70,12 +70,18 @@ public static class Harness
     /// </summary>
     public static void FramesWithWrites(int count)
     {
-        FieldInfo write = typeof(StreamEngineDeviceSingleton).GetField("setDisplaySettingTask", BindingFlags.NonPublic | BindingFlags.Instance);
         for (int i = 0; i < count; i++)
         {
             Run("frames 1");
-            (write.GetValue(Device) as Task)?.Wait();
+            WaitForWrite();
         }
+    }
+
+    /// <summary>Waits until the display-area write in flight, if any, has ended.</summary>
+    public static void WaitForWrite()
+    {
+        FieldInfo write = typeof(StreamEngineDeviceSingleton).GetField("setDisplaySettingTask", BindingFlags.NonPublic | BindingFlags.Instance);
+        (write.GetValue(Device) as Task)?.Wait();
     }
 
     public static TrackerSpec Tracker => Hardware.Current.trackers[0];

@@ -70,17 +70,13 @@ public class OverlayTests
 
     /// <summary>
     /// The write runs on a worker thread and a Commit made while one is in flight is dropped, so
-    /// Commit is clicked until the stored top left y changes, 3 s at most.
+    /// the write in flight ends before the click, and the Commit's own write before the read.
     /// </summary>
-    static float[] CommitUntilChanged(float oldY)
+    static float[] CommitAndWait()
     {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        do
-        {
-            Harness.Run("click webcam.Commit");
-            System.Threading.Thread.Sleep(1);
-        }
-        while (Harness.Tracker.displayArea.topLeft[1] == oldY && clock.ElapsedMilliseconds < 3000);
+        Harness.WaitForWrite();
+        Harness.Run("click webcam.Commit");
+        Harness.WaitForWrite();
         return (float[])Harness.Tracker.displayArea.topLeft.Clone();
     }
 
@@ -88,9 +84,9 @@ public class OverlayTests
     public void WebCamSliderMove_CommitWritesTheDisplayAreaToTheTracker()
     {
         Harness.Start();
-        float[] before = CommitUntilChanged(Harness.Tracker.displayArea.topLeft[1]);
+        float[] before = CommitAndWait();
         Harness.Run("slider webcam.sliderY 0.05");
-        float[] after = CommitUntilChanged(before[1]);
+        float[] after = CommitAndWait();
 
         // The tracker, tilted 20 degrees, sits 5.26 cm higher, so the screen's top is lower in its frame.
         Assert.Equal(0.05f, T("webcam.Gimble").localPosition.y, 4);
