@@ -249,7 +249,7 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
+        public const float Rad2Deg = (float)(180 / Math.PI);
         public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => Math.Abs(f);

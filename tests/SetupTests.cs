@@ -65,6 +65,21 @@ public class SetupTests
         AssertClose(before.Select((v, i) => i % 3 == 0 ? v - 100 : v).ToArray(), Area(), 0.1f);
     }
 
+    [Fact]
+    public void EditingThePositionOrWidthLeavesTheScreensTiltAsItWas()
+    {
+        Harness.Start();
+        float[] before = Area();
+
+        for (int i = 1; i <= 10; i++)
+        {
+            Harness.Run(i % 2 == 0 ? $"slider sliderX {i}" : $"slider sliderDisplayWidth {50 + i}");
+            Harness.FramesWithWrites(20);
+        }
+
+        AssertClose(before.Skip(1).Take(2).ToArray(), Area().Skip(1).Take(2).ToArray(), 0.001f);
+    }
+
     [Theory]
     [InlineData("inputFieldX", "12,5", "sliderX", 12.5f)]
     [InlineData("inputFieldX", "abc", "sliderX", 0f)]
